@@ -249,8 +249,8 @@ namespace BELRENIA.DorteTro.Driver
         {
             if (DevicesDict != null && DevicesDict.ContainsKey(id))
             {
-                // Relies on enum order: every model up to Sys_3506A is treated as a DorteTroDevice.
-                if (DevicesDict[id].Model <= Device.DAQModel.Sys_3506A)
+                // Relies on enum order: every model up to FT8206 is treated as a DorteTroDevice.
+                if (DevicesDict[id].Model <= Device.DAQModel.FT8206)
                 {
                     return (Device.DorteTroDevice)DevicesDict[id];
                 }

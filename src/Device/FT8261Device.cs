@@ -61,7 +61,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                 _config = config;
                 //填补FT8261配置信息不完整的部分
                 _config.ADCRanges.Clear();
-                _config.ADCRanges.Add(VoltRange.Volt_10);
+                _config.ADCRanges.Add(VoltRange.Plus_Minus_10V);
             }
             else
             {
@@ -152,7 +152,7 @@ namespace BELRENIA.DorteTro.Driver.Device
         {
             switch (attenuation)
             {
-                case ADCAttenuation_FT8261.Attenuation_1_10:
+                case ADCAttenuation_FT8261.Attenuation_20dB:
                     Attenuation = 10;
                     break;
                 case ADCAttenuation_FT8261.Attenuation_0dB:
@@ -2415,7 +2415,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                     // Only frames that pass the checksum and are of Data type contribute payload.
                     // Bytes 10..11 give the little-endian payload length, and the payload starts
                     // at offset 12.
-                    if (_driver.CheckSum(temp) && temp[6] == (byte)CtrlType.Data)
+                    if (_driver.CheckSum(temp) && temp[6] == (byte)CmdType.Data)
                     {
                         int validLen = temp[10] + (temp[11] << 8);
                         byte[] d = ValraNia.DataUtils.DataConvert.SubBytes(temp, 12, validLen);

@@ -9,8 +9,6 @@ using System.Numerics;
 using BELRENIA.DorteTro.Driver.Model;
 using BELRENIA.DorteTro.Driver.Protocol;
 using BELRENIA.DorteTro.Driver.Device.Control;
-using BELRENIA.DorteTro.Driver.Algorithm;
-using BELRENIA.DorteTro.Driver.Device.Register;
 using BELRENIA.DorteTro.Driver.Protocol.Model;
 
 namespace BELRENIA.DorteTro.Driver.Device

@@ -14,5 +14,15 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
         /// 数据
         /// </summary>
         Data,
+
+        /// <summary>
+        /// 返回
+        /// </summary>
+        Return,
+
+        /// <summary>
+        /// The reply type as FT8261Driver names it; the same value as Return.
+        /// </summary>
+        Input = Return,
     }
 }
