@@ -1576,7 +1576,7 @@ namespace BELRENIA.DorteTro.Driver.Device
         {
             // Unlike the other DAC calls, this one skips the ready check, the lock and the channel
             // range check.
-            int ret = _driver.SetChannelType(channel, channelType);
+            int ret = _driver.SetDACChannelType(channel, (Protocol.Model.DACChannelType)channelType);
             if (ret != 0)
             {
                 throw new Exception(string.Format("Set DAC channel type error: {0}", ret));
