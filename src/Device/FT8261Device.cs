@@ -1346,7 +1346,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                     _driver.ADCStopClearBuffer();
                     if (re)
                     {
-                        return ADCConvertSyncVolts(buffer, totalPoints, samplePoints);
+                        return ADCConvertSyncVolts(buffer, rcvCount, samplePoints);
                     }
 
                     else
