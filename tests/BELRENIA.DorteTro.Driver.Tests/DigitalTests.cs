@@ -74,6 +74,10 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.True(d.Initialize());
             Assert.Equal(0, d.DIOGetPortValue(0));
 
+            Assert.Equal(0u, d.CounterReadEdge(0, CTEdge.RaiseEdge, 1));
+            Assert.Empty(d.ADCSampleDatas(0, 100000, 240, VoltRange.Plus_Minus_10V));
+            Assert.False(d.ADCSampleStart());
+
             var ex = Assert.Throws<Exception>(() => d.DIOWritePort(4, 1));
             Assert.Equal("port index overflow", ex.Message);
         }

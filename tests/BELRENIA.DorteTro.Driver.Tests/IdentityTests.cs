@@ -21,6 +21,12 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.Equal("SN42", dev.DeviceInfo.serialNumber);
             Assert.Equal("V1.2", dev.DeviceInfo.version);
             Assert.True(dev.IsDeviceReady);
+
+            var ft = new FT8261Device(Boards.FT8261("SN61"));
+            Assert.Equal(VoltRange.Plus_Minus_10V, Assert.Single(ft.Config.ADCRanges));
+            Assert.Equal(50000000, ft.Config.OSCFrequency);
+            Assert.Equal("FT8261,SN61,V2.0", ft.DeviceInfo.model + "," + ft.DeviceInfo.serialNumber + "," + ft.DeviceInfo.version);
+            Assert.True(ft.IsDeviceReady);
         }
     }
 }
