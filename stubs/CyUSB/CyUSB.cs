@@ -67,7 +67,7 @@ namespace CyUSB
         /// </summary>
         public bool XferData(ref byte[] buf, ref int len)
         {
-            return isIn ? board.Read(buf, ref len) : board.Write(buf, len);
+            return isIn ? board.Read(buf, ref len) : board.Write(buf);
         }
     }
 

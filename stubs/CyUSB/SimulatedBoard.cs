@@ -80,7 +80,7 @@ namespace CyUSB
             return funcType << 16 | funcCode << 8 | channel;
         }
 
-        internal bool Write(byte[] frame, int len)
+        internal bool Write(byte[] frame)
         {
             lock (this)
             {
