@@ -230,9 +230,9 @@ namespace BELRENIA.DorteTro.Driver.Utils
 
             double phigh = 0;
             int harmonicIndex = 2;
-            // Harmonic h is read from the truncated bin index of h times the base frequency;
+            // Harmonic h is read from the nearest bin to h times the base frequency;
             // harmonics 2..harmonicNumber are summed.
-            int harmonicPitch = (int)Math.Abs(harmonicIndex * basefreq / freqStep);
+            int harmonicPitch = (int)Math.Round(Math.Abs(harmonicIndex * basefreq / freqStep));
             while (harmonicPitch < wavePowerHalf.Length)
             {
                 double p = wavePowerHalf[harmonicPitch];
@@ -242,7 +242,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
                 }
                 phigh += p;
                 harmonicIndex++;
-                harmonicPitch = (int)Math.Abs(harmonicIndex * basefreq / freqStep);
+                harmonicPitch = (int)Math.Round(Math.Abs(harmonicIndex * basefreq / freqStep));
             }
 
 

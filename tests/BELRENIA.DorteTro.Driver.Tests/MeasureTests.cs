@@ -48,6 +48,13 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.Equal(2000, bothDatas[1].Result.BaseFrequency, 0);
             MeasureACResult[] fast = d.MeasureVoltageACMultiWithDatasFast(channels, VoltRange.Plus_Minus_10V, 100000, 2400, 10, 20000);
             Assert.Equal(Math.Sqrt(2), fast[0].Result.Rms, 2);
+
+            // 1234 Hz is off the bin grid: its third harmonic at 1 % must still be found. The
+            // codes are 3 V and 0.03 V on the ±5 V range.
+            usb.Board.AnalogInput = (ch, i) => Sine(6.0, 1234, 100000, i) + Sine(0.06, 3702, 100000, i);
+            ACResult offGrid = d.MeasureVoltageAC(0, VoltRange.Plus_Minus_5V, 100000, 4800, 100, 40000, 5);
+            Assert.Equal(1234, offGrid.BaseFrequency, 0);
+            Assert.Equal(0.01, offGrid.THD, 3);
         }
 
         [Fact]
