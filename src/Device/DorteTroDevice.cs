@@ -1626,9 +1626,9 @@ namespace BELRENIA.DorteTro.Driver.Device
                     {
                         throw new Exception(string.Format("Amplitude greater than maximum output voltage {0}.", this.Config.DACMaxVolt));
                     }
-                    // t is the number of points in one period; it must fit in the DAC FIFO. For
-                    // example, 100000 / 1000 Hz = 100 points.
-                    int t = Convert.ToInt32((sampleRate / frequency));
+                    // t is the number of points in one period, truncated as GenerateSine builds
+                    // them; it must fit in the DAC FIFO. For example, 100000 / 1000 Hz = 100 points.
+                    int t = (int)(sampleRate / frequency);
                     if (t > this.Config.DACFIFO)
                     {
                         throw new Exception(string.Format("Parameter error: Sample rate is too large for frequency."));
@@ -1685,7 +1685,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                     {
                         throw new Exception(string.Format("Amplitude greater than maximum output voltage {0}.", this.Config.DACMaxVolt));
                     }
-                    int t = Convert.ToInt32((sampleRate / frequency));
+                    int t = (int)(sampleRate / frequency);
                     if (t > this.Config.DACFIFO)
                     {
                         throw new Exception(string.Format("Parameter error: Sample rate is too large for frequency."));
@@ -1746,7 +1746,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                     {
                         throw new Exception(string.Format("Amplitude greater than maximum output voltage {0}.", this.Config.DACMaxVolt));
                     }
-                    int t = Convert.ToInt32(sampleRate / frequency);
+                    int t = (int)(sampleRate / frequency);
                     if (t > this.Config.DACFIFO)
                     {
                         throw new Exception(string.Format("Parameter error: Sample rate is too large for frequency."));

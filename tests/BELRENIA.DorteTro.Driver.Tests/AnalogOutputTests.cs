@@ -56,6 +56,9 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.Equal(1, board.Register(DAC, 1, 0));
             Assert.Equal(100, board.Register(DAC, 3, 0));
             Assert.True(board.IsStarted(0));
+            // 100000 / 1500 Hz is 66.7: the divider must be for the 66 points loaded.
+            d.DACGenerateSine(0, 1500, 1.0, 100000);
+            Assert.Equal(1500, 50e6 / board.Register(DAC, 3, 0).Value / (board.Wave(0).Length / 2), 1.5);
 
             d.DACGenerateTriangle(0, 1000, 3.0, 100000);
             double[] triangle = Volts16(board.Wave(0), 10);
