@@ -1435,9 +1435,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                 {
                     result += _driver.SetADCSignalType(signelType);
                 }
-                // Plus_Minus_2_5V acts as the "leave the range unchanged" marker here, so that
-                // range cannot be selected through this method.
-                if (range != VoltRange.Plus_Minus_2_5V)
+                // VoltRange.None leaves the range unchanged.
+                if (range != VoltRange.None)
                 {
                     result += _driver.SetADCRange(range);
                 }

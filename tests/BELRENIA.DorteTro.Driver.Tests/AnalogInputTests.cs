@@ -46,6 +46,7 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.Equal(240, board.Register(ADC, 5, 0));
 
             Assert.Equal(16383 * Code10V, d.ADCSampleOnce(3, VoltRange.Plus_Minus_10V), 9);
+            Assert.Equal(16383 * 2.5 / 32767, d.ADCSampleOnce(3, VoltRange.Plus_Minus_2_5V), 9);
 
             var ex = Assert.Throws<Exception>(() => d.ADCSampleDatas(0, 70000, 240, VoltRange.Plus_Minus_10V));
             Assert.Contains("SampleRate(70000) has to be divisible", ex.Message);
@@ -90,6 +91,7 @@ namespace BELRENIA.DorteTro.Driver.Tests
             if (!sync)
             {
                 d.ADCSampleConfig(0x01, ADCSampleMode.Continue, ADCSignelType.None, VoltRange.Plus_Minus_2_5V, 0, 0);
+                Assert.Equal(7, usb.Board.Register(ADC, 4, 0));
                 d.ADCSampleStart();
                 var single = new List<double>();
 #pragma warning disable CS0618

@@ -158,12 +158,11 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
 
         Plus_Minus_10V = 6,
 
-        /// <summary>
-        /// Plus_Minus_2_5V and None share the value 7, so they compare equal and ToString or a
-        /// switch cannot tell them apart.
-        /// </summary>
         Plus_Minus_2_5V = 7,
 
-        None = 7,
+        /// <summary>
+        /// A sentinel after the real ranges: leave the range unchanged.
+        /// </summary>
+        None = 8,
     }
 }

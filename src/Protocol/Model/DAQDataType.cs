@@ -231,6 +231,10 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
             {
                 return 5.0;
             }
+            else if (range == VoltRange.Plus_Minus_2_5V)
+            {
+                return 2.5;
+            }
             return 10;
         }
     }
