@@ -88,9 +88,8 @@ namespace BELRENIA.DorteTro.Driver.Utils
             double[] phases = new double[length];
             for (int i = 0; i < length; i++)
             {
-                // Arguments are passed as (Real, Imaginary), so this angle is measured from the
-                // imaginary axis, in degrees.
-                phases[i] = Math.Atan2(complex[i].Real, complex[i].Imaginary) * 180 / Math.PI;
+                // The angle from the real axis, in degrees.
+                phases[i] = Math.Atan2(complex[i].Imaginary, complex[i].Real) * 180 / Math.PI;
             }
             return phases;
         }

@@ -54,8 +54,8 @@ namespace BELRENIA.DorteTro.Driver.Utils
             bool isRight = false;
             if (maxIndex > 1)
             {
-                // A peak at the last half-spectrum bin would read past the array here and below.
-                if (waveMdlHalf[maxIndex - 1] > waveMdlHalf[maxIndex + 1])
+                // A peak at the last half-spectrum bin takes its left neighbour.
+                if (maxIndex == waveMdlHalf.Length - 1 || waveMdlHalf[maxIndex - 1] > waveMdlHalf[maxIndex + 1])
                 {
                     isRight = false;
                 }
@@ -120,7 +120,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             bool isRight = false;
             if (maxIndex > 1)
             {
-                if (waveMdlHalf[maxIndex - 1] > waveMdlHalf[maxIndex + 1])
+                if (maxIndex == waveMdlHalf.Length - 1 || waveMdlHalf[maxIndex - 1] > waveMdlHalf[maxIndex + 1])
                 {
                     isRight = false;
                 }
@@ -256,7 +256,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
 
             // Noise estimate is the remaining power averaged over the in-band bins not used by the
             // fundamental or harmonics.
-            double ntall = (pall - pbase - phigh) / (bandCount - harmonicIndex);
+            double ntall = (pall - pbase - phigh) / (bandCount - (harmonicIndex - 1));
             // Floors the noise so pnoise and the logs below stay finite when the spectrum is
             // clean.
             if (ntall < 1E-14)

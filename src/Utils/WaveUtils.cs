@@ -134,8 +134,8 @@ namespace BELRENIA.DorteTro.Driver.Utils
         {
             int readLen = buffer.Length;
             ushort[] temp = new ushort[readLen / 2];
-            // An odd byte count copies one byte past the sized array and throws.
-            Buffer.BlockCopy(buffer, 0, temp, 0, readLen);
+            // An odd trailing byte is not a whole sample and is not copied.
+            Buffer.BlockCopy(buffer, 0, temp, 0, temp.Length * 2);
 
             data = new double[readLen / 2];
             for (int i = 0; i < readLen / 2; i++)
@@ -147,7 +147,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
         {
             int readLen = buffer.Length;
             short[] temp = new short[readLen / 2];
-            Buffer.BlockCopy(buffer, 0, temp, 0, readLen);
+            Buffer.BlockCopy(buffer, 0, temp, 0, temp.Length * 2);
 
             data = new double[readLen / 2];
             for (int i = 0; i < readLen / 2; i++)
@@ -161,6 +161,10 @@ namespace BELRENIA.DorteTro.Driver.Utils
         {
             System.Collections.Generic.List<double> datas = new System.Collections.Generic.List<double>();
             int temp = 0;
+            if (data.Length < len)
+            {
+                len = data.Length;
+            }
             for (int i = 0; i < len; i++)
             {
                 temp = data[i];
