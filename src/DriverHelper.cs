@@ -21,7 +21,9 @@ namespace BELRENIA.DorteTro.Driver
             try
             {
                 // Constructing the list enumerates devices already attached; the existing
-                // dictionary is cleared so a repeated init starts from the current set.
+                // dictionary is cleared and the previous list released, so a repeated init
+                // starts from the current set.
+                Devices?.Dispose();
                 Devices = new USBDeviceList(CyConst.DEVICES_CYUSB);
                 DevicesDict.Clear();
                 foreach (USBDevice dev in Devices)
@@ -31,18 +33,16 @@ namespace BELRENIA.DorteTro.Driver
                     if (!string.IsNullOrEmpty(dev.Product) && !string.IsNullOrEmpty(dev.Manufacturer))
                     {
                         Device.DAQDevice device = CreateDevice(dev);
-                        if (device != null)
+                        // A second device with an ID already tracked is skipped, as on attach.
+                        if (device != null && !DevicesDict.ContainsKey(device.ID))
                         {
-                            // Duplicate IDs here would throw from Dictionary.Add and abort the
-                            // whole initialisation through the catch below.
                             DevicesDict.Add(device.ID, device);
                             UpdateDAQDevice(device, true);
                         }
                     }
                 }
                 // Handlers are attached after the initial scan, so devices already present are
-                // reported only through the loop above. Calling init again adds handlers to a new
-                // list object.
+                // reported only through the loop above.
                 Devices.DeviceAttached += new EventHandler(usbDevices_DeviceAttached);
                 Devices.DeviceRemoved += new EventHandler(usbDevices_DeviceRemoved);
             }

@@ -86,7 +86,7 @@ namespace CyUSB
         public string SerialNum;
     }
 
-    public class USBDeviceList : IEnumerable
+    public class USBDeviceList : IEnumerable, IDisposable
     {
         private static readonly List<USBDevice> plugged = new List<USBDevice>();
         private static readonly List<USBDeviceList> live = new List<USBDeviceList>();
@@ -99,6 +99,15 @@ namespace CyUSB
             lock (live)
             {
                 live.Add(this);
+            }
+        }
+
+        /// <summary>Releases the list: it raises no more events.</summary>
+        public void Dispose()
+        {
+            lock (live)
+            {
+                live.Remove(this);
             }
         }
 

@@ -86,7 +86,7 @@ namespace BELRENIA.DorteTro.Driver.Tests
                 Assert.Same(added.Item1, updates[1].Item1);
                 Assert.False(updates[1].Item2);
                 Assert.Single(DriverHelper.GetDeviceIds());
-            }, Boards.FT8261("H1"));
+            }, Boards.FT8261("H1"), Boards.FT8261("H1"));
         }
 
         [Fact]
