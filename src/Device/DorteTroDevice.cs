@@ -2828,7 +2828,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                 throw new Exception("AI Channel can not be null or zero size");
             }
 
-            int count = AIChannels.Length;
+            // A channel listed twice still gives one result.
+            int count = new HashSet<int>(AIChannels).Count;
             List<SNRResult> res = new List<SNRResult>();
             List<int> aiChannels = new List<int>();
             aiChannels.AddRange(AIChannels);
@@ -2940,6 +2941,7 @@ namespace BELRENIA.DorteTro.Driver.Device
             catch (Exception ex)
             {
                 LogUtils.Error("[" + this.ID + "]AO Sample Fail", ex);
+                throw;
             }
 
             return res.ToArray();

@@ -1834,8 +1834,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                     {
                         throw new Exception(string.Format("Max value or min value out of range [{0}, {1}].", -Config.DACMaxVolt, Config.DACMaxVolt));
                     }
-                    // This scales the caller's array in place, so the caller sees the calibrated
-                    // values after the call.
+                    // This scales a copy, so the caller's array keeps its values.
+                    wave = (double[])wave.Clone();
                     for (int i = 0; i < wave.Length; i++)
                     {
                         wave[i] = wave[i] / DACCalibration;
@@ -2240,7 +2240,8 @@ namespace BELRENIA.DorteTro.Driver.Device
             {
                 throw new Exception("AI Channel can not be null or zero size");
             }
-            int chCount = AIChannels.Length;
+            // A channel listed twice still gives one result.
+            int chCount = new HashSet<int>(AIChannels).Count;
             List<SNRResult> snrResults = new List<SNRResult>();
             List<int> adChannels = new List<int>();
             adChannels.AddRange(AIChannels);
@@ -2251,8 +2252,8 @@ namespace BELRENIA.DorteTro.Driver.Device
             Dictionary<int, bool> flagDic = new Dictionary<int, bool>();
 
             // The per-channel state is sized for channel numbers 0..23. A channel number of 24 or
-            // more in the data would index out of range; the outer catch swallows that error and
-            // returns the results so far.
+            // more in the data would index out of range; the outer catch logs that error and
+            // rethrows it.
             int[] waveCCount = new int[24];
             int[] waveNCount = new int[24];
 
@@ -2355,9 +2356,9 @@ namespace BELRENIA.DorteTro.Driver.Device
             catch (Exception ex)
             {
 
-                // Any failure ends the measurement and is only logged, so the caller gets the
-                // results finished so far with no exception.
+                // Any failure ends the measurement; it is logged and passed to the caller.
                 ValraNia.Log.LogUtils.Error("[" + ID + "]AO Sample Fail", ex);
+                throw;
             }
             return snrResults.ToArray();
         }

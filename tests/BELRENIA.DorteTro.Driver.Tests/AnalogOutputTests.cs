@@ -118,7 +118,9 @@ namespace BELRENIA.DorteTro.Driver.Tests
             Assert.Equal(5.0, square[47], 0.0001);
             Assert.Equal(-5.0, square[48], 0.0001);
 
-            d.DACGenerateCustom(1, ADCSampleRate_FT8261.SampleRate_48ksps, new[] { 0.05, -0.05, 0.1 }, DACRangeType_FT8261.Vpp_200mV);
+            double[] custom = { 0.05, -0.05, 0.1 };
+            d.DACGenerateCustom(1, ADCSampleRate_FT8261.SampleRate_48ksps, custom, DACRangeType_FT8261.Vpp_200mV);
+            d.DACGenerateCustom(1, ADCSampleRate_FT8261.SampleRate_48ksps, custom, DACRangeType_FT8261.Vpp_200mV);
             Assert.Equal(new[] { 0.05, -0.05, 0.1 }, Volts24(board.Wave(1), 0.2028 * 1.03), new Comparer(5));
 
             d.DACStopOutput(1);

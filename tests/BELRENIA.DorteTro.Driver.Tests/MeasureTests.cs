@@ -137,7 +137,7 @@ namespace BELRENIA.DorteTro.Driver.Tests
             var d = new FT8261Device(usb);
             usb.Board.AnalogInput = Alternating(i => (int)(0x400000 * Math.Sin(2 * Math.PI * i / 48)));
 
-            SNRResult r = Assert.Single(d.MeasureSignalSNR(new[] { 0 }, ADCSampleRate_FT8261.SampleRate_48ksps, 480,
+            SNRResult r = Assert.Single(d.MeasureSignalSNR(new[] { 0, 0 }, ADCSampleRate_FT8261.SampleRate_48ksps, 480,
                 ADCAttenuation_FT8261.Attenuation_0dB, ADCGain_FT8261.Gain_0dB, ADCHiPass_FT8261.Disable, ADCCoupe_FT8261.Direct, ChannelType_Ft8261.Single));
 
             double noise = 3 * 2.5 / 0x7FFFFF * 5;
