@@ -99,6 +99,10 @@ namespace BELRENIA.DorteTro.Driver.Tests
 #pragma warning restore CS0618
                 Assert.Equal(239 * Code10V, single[239], 9);
                 Assert.Equal(new double[] { 0, 1, 2 }, d.ADCSampleAsyncVolts(new byte[] { 0, 0, 1, 0, 2, 0 }, 3, 32767));
+                ushort[] p8 = Boards.Parameters(false);
+                p8[12] = 8;
+                var d8 = new DorteTroDevice(new CyUSBDevice("Brilano", "FT8202", "A8", 0x04B4, 0x1004, p8, "V1.2"));
+                Assert.Equal(new double[] { 1, -1 }, d8.ADCSampleAsyncVolts(new byte[] { 1, 0xFF }, 3, 127));
                 d.ADCSampleStop();
             }
         }
