@@ -32,13 +32,9 @@ namespace BELRENIA.DorteTro.Driver
                     // CreateDevice, which matches on both.
                     if (!string.IsNullOrEmpty(dev.Product) && !string.IsNullOrEmpty(dev.Manufacturer))
                     {
-                        Device.DAQDevice device = CreateDevice(dev);
-                        // A second device with an ID already tracked is skipped, as on attach.
-                        if (device != null && !DevicesDict.ContainsKey(device.ID))
-                        {
-                            DevicesDict.Add(device.ID, device);
-                            UpdateDAQDevice(device, true);
-                        }
+                        // Added as on attach, so a second device with an ID already tracked is
+                        // skipped.
+                        AddDAQDevice(dev);
                     }
                 }
                 // Handlers are attached after the initial scan, so devices already present are
