@@ -109,12 +109,12 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             // 1+2+3+0+4+5 = 15.
             byte[] cmd = new byte[nCmdLength];
             //包类型
-            cmd[0] = 0xff;
-            cmd[1] = 0xff;
-            cmd[2] = 0xff;
-            cmd[3] = 0xff;
-            cmd[4] = 0xff;
-            cmd[5] = 0xff;
+            cmd[0] = HeaderFlag;
+            cmd[1] = HeaderFlag;
+            cmd[2] = HeaderFlag;
+            cmd[3] = HeaderFlag;
+            cmd[4] = HeaderFlag;
+            cmd[5] = HeaderFlag;
             //指令类型
             cmd[6] = (byte)ct;
             //功能类型
@@ -246,7 +246,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // is treated as no data.
                 if (start == -1 || start > dataLen - FT820XDriver.nCmdLength)
                 {
-                    return DAQCommunicationFail(-1104, "No valid data was received.");
+                    return DAQCommunicationFail(DAQConst.ERROR_NOT_EXPECTED_LENGTH, "No valid data was received.");
                 }
                 //拷贝出实际的数据包
                 byte[] newdata = new byte[dataLen - start];
@@ -258,7 +258,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 {
                     if (newdata[i] != FT820XDriver.HeaderFlag)
                     {
-                        return DAQCommunicationFail(-1102, "Unexpected data header.");
+                        return DAQCommunicationFail(DAQConst.ERROR_RECEIVE_HEADER, "Unexpected data header.");
                     }
                 }
                 CmdType cmdType = (CmdType)newdata[i++];
@@ -271,7 +271,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 {
                     string dataMsg = string.Format("Return:cmdTpye({0}), funcType({1}), funcCode({2}); ", cmdType, funcType, funcCode)
                         + string.Format("expected:cmdTpye({0}), funcType({1}), funcCode({2});", echo.cmdType, echo.funcType, echo.funcCode);
-                    return DAQCommunicationFail(-1201, "Unexpected Echo.\n" + dataMsg);
+                    return DAQCommunicationFail(DAQConst.ERROR_RETURN_INVALID, "Unexpected Echo.\n" + dataMsg);
                 }
                 //接收数据长度字段
                 ushort length = BitConverter.ToUInt16(newdata, i);
@@ -286,7 +286,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 }
                 else
                 {
-                    return DAQCommunicationFail(-1103, "Received data verification error");
+                    return DAQCommunicationFail(DAQConst.ERROR_RECEIVE_CHECK, "Received data verification error");
                 }
             }
             catch (Exception e)
@@ -421,21 +421,20 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             // Data frames are always a full 512 bytes. Unused bytes after the checksum stay zero.
             byte[] frame = new byte[FT820XDriver.nFrameLength];
             //包类型
-            frame[0] = 0xff;
-            frame[1] = 0xff;
-            frame[2] = 0xff;
-            frame[3] = 0xff;
-            frame[4] = 0xff;
-            frame[5] = 0xff;
+            frame[0] = HeaderFlag;
+            frame[1] = HeaderFlag;
+            frame[2] = HeaderFlag;
+            frame[3] = HeaderFlag;
+            frame[4] = HeaderFlag;
+            frame[5] = HeaderFlag;
             //数据类型
             frame[6] = (byte)ct;
             frame[7] = (byte)ft;
             frame[8] = fc;
             frame[9] = port;
             //校验和
-            byte[] checksum = new byte[4];
             //设置长度参数
-            checksum = BitConverter.GetBytes(len);
+            byte[] checksum = BitConverter.GetBytes(len);
             // As in CreateCMD, only the low 16 bits of len go into bytes 10..11.
             frame[10] = checksum[0];
             frame[11] = checksum[1];
@@ -470,8 +469,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             {
                 // Function code 0xff marks a waveform data frame. The device echoes the same code
                 // on a Return-type frame.
-                byte[] cmd = CreateFrameData(CmdType.Data, FuncType.DAC, 0xff, Convert.ToByte(channel), data.Length, data);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, 0xff, Convert.ToByte(channel));
+                byte[] cmd = CreateFrameData(CmdType.Data, FuncType.DAC, (byte)DACFuncCode.OutputWave, Convert.ToByte(channel), data.Length, data);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, (byte)DACFuncCode.OutputWave, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -493,8 +492,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.System, 1, 0, nDefaultDataLength, 0);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.System, 0x1, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.System, (byte)SystFuncCode.IDN, 0, nDefaultDataLength, 0);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.System, (byte)SystFuncCode.IDN, 0x00);
                 return ReceiveString(cmd, expect, out info);
             }
             catch (Exception e)
@@ -512,8 +511,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             config = new DAQConfig();
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.System, 0x2, 0, nDefaultDataLength, 0);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.System, 0x2, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.System, (byte)SystFuncCode.Config, 0, nDefaultDataLength, 0);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.System, (byte)SystFuncCode.Config, 0x00);
                 
                 byte[] bytes;
                 DAQParameter para = new DAQParameter();
@@ -539,7 +538,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // an exception and config stays default.
                 if(count <= 0)
                 {
-                    return -1201;
+                    return DAQConst.ERROR_RETURN_INVALID;
                 }
                 // Copies the raw payload through unmanaged memory so the bytes map onto the
                 // struct's declared layout. Only the first len bytes are used.
@@ -571,8 +570,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             {
                 // Whole-port command. The value is sent as a 4-byte int; port must fit in a byte,
                 // or Convert.ToByte throws.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 1, Convert.ToByte(port), nDefaultDataLength, direction);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 1, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.Direction, Convert.ToByte(port), nDefaultDataLength, direction);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.Direction, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -591,8 +590,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 2, Convert.ToByte(port), nDefaultDataLength, value);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 2, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DOState, Convert.ToByte(port), nDefaultDataLength, value);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.DOState, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -613,8 +612,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             {
                 // Reads the state of the whole port. GetDIOLineState sends the same code 3 and
                 // picks one bit out of the result.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 3, Convert.ToByte(port), nDefaultDataLength, 0x00);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 3, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port), nDefaultDataLength, 0x00);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port));
                 int val = 0;
                 int result = ReceiveInt(cmd, expect, out val);
                 value = val;
@@ -642,8 +641,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 int value = (byte)direction;
                 line = line << 8;
                 value = value | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 4, Convert.ToByte(port), nDefaultDataLength, value);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 4, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.LineDirection, Convert.ToByte(port), nDefaultDataLength, value);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.LineDirection, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -667,8 +666,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 int value = (byte)level;
                 line = line << 8;
                 value = value | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 5, Convert.ToByte(port), nDefaultDataLength, value);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 5, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.LineDOState, Convert.ToByte(port), nDefaultDataLength, value);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.LineDOState, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -686,8 +685,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 3, Convert.ToByte(port), nDefaultDataLength, 0);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 3, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port), nDefaultDataLength, 0);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port));
                 int value = 0;
                 int res = ReceiveInt(cmd, expect, out value);
                 //state位1 表示24位的0-23位按位表示，低电平时：对应的数值为0，高电平时对应的数值为1。高位补0
@@ -725,8 +724,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 port = port << 4;
                 port = port | line;
                 int value = duty;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 6, Convert.ToByte(port), nDefaultDataLength, value);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 6, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIDuty, Convert.ToByte(port), nDefaultDataLength, value);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.PFIDuty, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -752,8 +751,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // the 32-bit value.
                 port = port << 4;
                 port = port | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 7, Convert.ToByte(port), nDefaultDataLength, periodBeat);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 7, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIFrequency, Convert.ToByte(port), nDefaultDataLength, periodBeat);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.PFIFrequency, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -776,8 +775,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // Same nibble packing. The Startup value is sent as an int.
                 port = port << 4;
                 port = port | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 8, Convert.ToByte(port), nDefaultDataLength, (int)mode);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 8, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIStart, Convert.ToByte(port), nDefaultDataLength, (int)mode);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.PFIStart, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -800,8 +799,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // Same nibble packing. The edge enum value is sent as an int.
                 port = port << 4;
                 port = port | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 9, Convert.ToByte(port), nDefaultDataLength, (int)edge);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 9, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFITriAI, Convert.ToByte(port), nDefaultDataLength, (int)edge);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.PFITriAI, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -825,8 +824,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 // trigger (9).
                 port = port << 4;
                 port = port | line;
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, 10, Convert.ToByte(port), nDefaultDataLength, (int)edge);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, 10, Convert.ToByte(port));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFITriAO, Convert.ToByte(port), nDefaultDataLength, (int)edge);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DIO, (byte)DIOFuncCode.PFITriAO, Convert.ToByte(port));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -848,8 +847,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, 1, Convert.ToByte(channel), nDefaultDataLength,(int)mode);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, 1, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Mode, Convert.ToByte(channel), nDefaultDataLength,(int)mode);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, (byte)DACFuncCode.Mode, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -870,8 +869,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             {
                 // volt is passed through as a raw int. Any scaling to hardware units happens
                 // before this call.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, 2, Convert.ToByte(channel), nDefaultDataLength, volt);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, 2, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Volt, Convert.ToByte(channel), nDefaultDataLength, volt);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, (byte)DACFuncCode.Volt, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -889,8 +888,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, 3, Convert.ToByte(channel), nDefaultDataLength, beat);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, 3, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.UpdateRate, Convert.ToByte(channel), nDefaultDataLength, beat);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, (byte)DACFuncCode.UpdateRate, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -956,8 +955,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, 4, Convert.ToByte(channel), nDefaultDataLength, (int)state);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, 4, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Start, Convert.ToByte(channel), nDefaultDataLength, (int)state);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.DAC, (byte)DACFuncCode.Start, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -977,8 +976,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 1, 0, nDefaultDataLength, (int)signelType);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 0x01, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.SignalType, 0, nDefaultDataLength, (int)signelType);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.SignalType, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -995,8 +994,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 3, Convert.ToByte(0), nDefaultDataLength, (int)mode);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 3, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.SampleMode, 0, nDefaultDataLength, (int)mode);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.SampleMode, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1015,8 +1014,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             try
             {
                 // Cast through ushort, so only the low 16 bits of the enum value reach the device.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 4, Convert.ToByte(0), nDefaultDataLength, (ushort)range);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 4, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Range, 0, nDefaultDataLength, (ushort)range);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.Range, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1034,8 +1033,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 5, Convert.ToByte(0), nDefaultDataLength, sampleRate);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 5, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.SampleRate, 0, nDefaultDataLength, sampleRate);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.SampleRate, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1053,8 +1052,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 6, Convert.ToByte(0), nDefaultDataLength, point);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 6, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Points, 0, nDefaultDataLength, point);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.Points, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1072,8 +1071,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             try
             {
                 // Bit n of channels selects channel n, for n from 0 to 15.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 7, Convert.ToByte(0), nDefaultDataLength, channels);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 7, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Channels, 0, nDefaultDataLength, channels);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.Channels, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1090,8 +1089,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 8, Convert.ToByte(0), nDefaultDataLength, (int)state);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 8, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Start, 0, nDefaultDataLength, (int)state);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.Start, 0x00);
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1112,8 +1111,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             try
             {
                 // Stopping uses the same code 8 as SetADCStart, with a value of 0.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, 8, Convert.ToByte(0), nDefaultDataLength, 0);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, 8, 0x00);
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Start, 0, nDefaultDataLength, 0);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.ADC, (byte)ADCFuncCode.Start, 0x00);
                 byte[] bytes;
                 //循环停止命令5次
                 int count = 5;
@@ -1168,8 +1167,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, 1, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, 1, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Mode, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, (byte)CTFuncCode.Mode, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1187,8 +1186,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, 2, Convert.ToByte(channel), nDefaultDataLength, (int)edge);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, 2, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Edge, Convert.ToByte(channel), nDefaultDataLength, (int)edge);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, (byte)CTFuncCode.Edge, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1206,8 +1205,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, 3, Convert.ToByte(channel), nDefaultDataLength, (int)state);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, 3, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Start, Convert.ToByte(channel), nDefaultDataLength, (int)state);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, (byte)CTFuncCode.Start, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1227,8 +1226,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
             {
                 // Reads the counter as a 4-byte int. It is reinterpreted as uint below, so counts
                 // above int.MaxValue keep their bit pattern.
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, 4, Convert.ToByte(channel), nDefaultDataLength, 0);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, 4, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Catch, Convert.ToByte(channel), nDefaultDataLength, 0);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, (byte)CTFuncCode.Catch, Convert.ToByte(channel));
                 int val;
                 int res = ReceiveInt(cmd, expect, out val);
                 value = (uint)val;
@@ -1250,8 +1249,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol
         {
             try
             {
-                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, 5, Convert.ToByte(channel), nDefaultDataLength, period);
-                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, 5, Convert.ToByte(channel));
+                byte[] cmd = this.CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.PeriodCount, Convert.ToByte(channel), nDefaultDataLength, period);
+                ExpectEcho expect = new ExpectEcho(CmdType.Return, FuncType.Couter, (byte)CTFuncCode.PeriodCount, Convert.ToByte(channel));
                 return ExecuteCmd(cmd, expect);
             }
             catch (Exception e)
@@ -1382,17 +1381,17 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 int curLen = 0;
                 for (int i = 0; i < packetCount; i++)
                 {
-                    byte[] uint512 = data.SubBytes(i * nFrameLength, nFrameLength);
+                    byte[] frame = data.SubBytes(i * nFrameLength, nFrameLength);
                     //判断一包数据块是否有效数据
-                    if (uint512 != null && uint512.Length == nFrameLength)
+                    if (frame != null && frame.Length == nFrameLength)
                     {
                         //验证数据正确性 6:代表有效的采样数据
-                        if (CheckSum(uint512) && uint512[6] == 0x01)
+                        if (CheckSum(frame) && frame[6] == (byte)CmdType.Data)
                         {
                             // Payload length, low byte first, from bytes 10..11, matching the
                             // frame layout.
-                            int cmdLen = uint512[LengthFieldIndex] + (uint512[11] << 8);
-                            byte[] cmdData = uint512.SubBytes(nDataPos, cmdLen);
+                            int cmdLen = frame[LengthFieldIndex] + (frame[11] << 8);
+                            byte[] cmdData = frame.SubBytes(nDataPos, cmdLen);
                             //最后一次数据
                             if ((curLen + cmdLen) > len)
                             {
@@ -1409,18 +1408,18 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                         }
                         else
                         {
-                            int errorInfo = uint512.Bytes2Int(LengthFieldIndex, nCheckSum);
-                            LogUtils.Error(string.Format("[Receive Data Error]:cmd type[{0}], ", uint512[6])
-                                + string.Format("function type[{0}], function code[{1}], ", uint512[7], uint512[8])
+                            int errorInfo = frame.Bytes2Int(LengthFieldIndex, nCheckSum);
+                            LogUtils.Error(string.Format("[Receive Data Error]:cmd type[{0}], ", frame[6])
+                                + string.Format("function type[{0}], function code[{1}], ", frame[7], frame[8])
                                 + string.Format("data[{0}]", errorInfo));
                         }
                     }
                     else
                     {
                         int receivedLen = 0;
-                        if (uint512 != null)
+                        if (frame != null)
                         {
-                            receivedLen = uint512.Length;
+                            receivedLen = frame.Length;
                         }
                         LogUtils.Error(string.Format("[Receive Data Error]: receive length:{0}", receivedLen));
                     }
@@ -1434,9 +1433,9 @@ namespace BELRENIA.DorteTro.Driver.Protocol
                 byte[] lastFrame = data.SubBytes(len - FT820XDriver.nFrameLength, FT820XDriver.nFrameLength);
                 if (lastFrame != null && lastFrame.Length == FT820XDriver.nFrameLength && CheckSum(lastFrame))
                 {
-                    int payles = lastFrame[LengthFieldIndex] + (lastFrame[11] << 8);
-                    string str = DataConvert.Bytes2Hex(lastFrame.SubBytes(nDataPos, payles).SubBytes(payles - nDataPos, nDataPos));
-                    msg = string.Format("payloadLen = {0},hex last 12 byte:{1}", payles, str);
+                    int payloadLen = lastFrame[LengthFieldIndex] + (lastFrame[11] << 8);
+                    string str = DataConvert.Bytes2Hex(lastFrame.SubBytes(nDataPos, payloadLen).SubBytes(payloadLen - nDataPos, nDataPos));
+                    msg = string.Format("payloadLen = {0},hex last 12 byte:{1}", payloadLen, str);
                 }
             }
             return res;
