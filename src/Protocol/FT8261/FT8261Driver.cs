@@ -101,12 +101,12 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             // function code and channel, then a 2-byte little-endian length and a 4-byte value. A
             // 4-byte little-endian checksum follows, giving 20 bytes (nCmdLength) in all.
             byte[] buf = new byte[nCmdLength];
-            buf[0] = 0xFF;
-            buf[1] = 0xFF;
-            buf[2] = 0xFF;
-            buf[3] = 0xFF;
-            buf[4] = 0xFF;
-            buf[5] = 0xFF;
+            buf[0] = HeaderFlag;
+            buf[1] = HeaderFlag;
+            buf[2] = HeaderFlag;
+            buf[3] = HeaderFlag;
+            buf[4] = HeaderFlag;
+            buf[5] = HeaderFlag;
 
             buf[6] = (byte)ct;
             buf[7] = (byte)ft;
@@ -226,7 +226,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 // command frame.
                 if (headerPos == -1 || headerPos > (xLen - nCmdLength))
                 {
-                    return DAQCommunicationFail(-1104, "No valid data was received.");
+                    return DAQCommunicationFail(DAQConst.ERROR_NOT_EXPECTED_LENGTH, "No valid data was received.");
                 }
 
                 byte[] validBuf = new byte[xLen - headerPos];
@@ -240,7 +240,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 {
                     if (validBuf[pos] != HeaderFlag)
                     {
-                        return DAQCommunicationFail(-1102, "Unexpected data header.");
+                        return DAQCommunicationFail(DAQConst.ERROR_RECEIVE_HEADER, "Unexpected data header.");
                     }
                 }
                 //校验命令
@@ -256,7 +256,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 {
                     string msg = $"Return:cmdTpye({cmdType}), funcType({funcType}), funcCode({funcCode}); " +
                              $"expected:cmdTpye({echo.cmdType}), funcType({echo.funcType}), funcCode({echo.funcCode});";
-                    return DAQCommunicationFail(-1201, "Unexpected Echo.\n" + msg);
+                    return DAQCommunicationFail(DAQConst.ERROR_RETURN_INVALID, "Unexpected Echo.\n" + msg);
                 }
                 //获取长度
                 UInt16 len = BitConverter.ToUInt16(validBuf, pos); pos += 2;
@@ -271,7 +271,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 }
                 else
                 {
-                    return DAQCommunicationFail(-1103, "Received data verification error");
+                    return DAQCommunicationFail(DAQConst.ERROR_RECEIVE_CHECK, "Received data verification error");
                 }
             }
             catch (Exception ex)
@@ -394,20 +394,19 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         private byte[] CreateFrameData(CmdType ct, FuncType ft, byte fc, byte port, int len, byte[] data)
         {
             byte[] buf = new byte[nFrameLength];
-            buf[0] = 0xFF;
-            buf[1] = 0xFF;
-            buf[2] = 0xFF;
-            buf[3] = 0xFF;
-            buf[4] = 0xFF;
-            buf[5] = 0xFF;
+            buf[0] = HeaderFlag;
+            buf[1] = HeaderFlag;
+            buf[2] = HeaderFlag;
+            buf[3] = HeaderFlag;
+            buf[4] = HeaderFlag;
+            buf[5] = HeaderFlag;
 
             buf[6] = (byte)ct;
             buf[7] = (byte)ft;
-            buf[8] = (byte)fc;
+            buf[8] = fc;
             buf[9] = port;
 
-            byte[] tmp = new byte[4];
-            tmp = BitConverter.GetBytes(len);
+            byte[] tmp = BitConverter.GetBytes(len);
             buf[10] = tmp[0];
             buf[11] = tmp[1];
 
@@ -438,9 +437,9 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateFrameData(CmdType.Data, FuncType.DAC, 0xFF, Convert.ToByte(channel), data.Length, data);
+                byte[] cmd = CreateFrameData(CmdType.Data, FuncType.DAC, (byte)DACFuncCode.OutputWave, Convert.ToByte(channel), data.Length, data);
 
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0xFF, Convert.ToByte(channel));
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.OutputWave, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -464,8 +463,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 // Only the code differs between system queries: 0x01 returns firmware info as a
                 // string, and 0x02 returns the config structure.
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.System, 0x01, 0x00, nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.System, 0x01, 0x00);
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.System, (byte)SystFuncCode.IDN, 0x00, nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.System, (byte)SystFuncCode.IDN, 0x00);
 
                 int ret = ReceiveString(cmd, e, out info);
 
@@ -486,8 +485,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
 
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.System, 0x02, 0x00, nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.System, 0x02, 0x00);
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.System, (byte)SystFuncCode.Config, 0x00, nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.System, (byte)SystFuncCode.Config, 0x00);
 
                 byte[] bts = null;
                 DAQParameter daq = new DAQParameter();
@@ -512,7 +511,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 // before the decrement.
                 if (retry <= 0)
                 {
-                    return -1201;
+                    return DAQConst.ERROR_RETURN_INVALID;
                 }
 
                 // Copies the reply into unmanaged memory so PtrToStructure can lay it out as
@@ -543,8 +542,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x01, Convert.ToByte(port), nDefaultDataLength, direction);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x01, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.Direction, Convert.ToByte(port), nDefaultDataLength, direction);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.Direction, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -565,8 +564,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x02, Convert.ToByte(port), nDefaultDataLength, value);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x02, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DOState, Convert.ToByte(port), nDefaultDataLength, value);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.DOState, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -586,8 +585,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x03, Convert.ToByte(port), nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x03, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port), nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port));
                 int val;
                 int ret = ReceiveInt(cmd, e, out val);
                 value = val;
@@ -609,8 +608,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 // byte. For example, line 3 with value 1 gives 0x0301.
                 line <<= 8;
                 val |= line;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x04, Convert.ToByte(port), nDefaultDataLength, val);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x04, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.LineDirection, Convert.ToByte(port), nDefaultDataLength, val);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.LineDirection, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
                 return ret;
@@ -628,8 +627,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 // Same packing as SetDIOLineDirection: line << 8, ORed with the level value.
                 line <<= 8;
                 val |= line;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x05, Convert.ToByte(port), nDefaultDataLength, val);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x05, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.LineDOState, Convert.ToByte(port), nDefaultDataLength, val);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.LineDOState, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -646,8 +645,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 // Reads the whole port with code 0x03 and picks the line's bit out of it locally.
                 // No per-line read command is used.
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x03, Convert.ToByte(port), nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x03, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port), nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.DIState, Convert.ToByte(port));
                 int val = 0;
                 int ret = ReceiveInt(cmd, e, out val);
 
@@ -671,7 +670,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         }
         #endregion
 
-        #region CT
+        #region PFI
         public int SetPFIDutyRate(int port, int line, int duty)
         {
             try
@@ -683,8 +682,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 port |= line;
                 // The value is scaled by 50 before sending. For example, duty 10 sends 500.
                 int val = duty * 50;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x06, Convert.ToByte(port), nDefaultDataLength, val);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x06, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIDuty, Convert.ToByte(port), nDefaultDataLength, val);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.PFIDuty, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -703,8 +702,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 port |= line;
                 // Also scaled by 50. For example, period 20 sends 1000.
                 int val = period * 50;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x07, Convert.ToByte(port), nDefaultDataLength, val);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x07, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIFrequency, Convert.ToByte(port), nDefaultDataLength, val);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.PFIFrequency, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -721,8 +720,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 port <<= 4;
                 port |= line;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x08, Convert.ToByte(port), nDefaultDataLength, (int)mode);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x08, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFIStart, Convert.ToByte(port), nDefaultDataLength, (int)mode);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.PFIStart, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -739,8 +738,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 port <<= 4;
                 port |= line;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x09, Convert.ToByte(port), nDefaultDataLength, (int)edge);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x09, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFITriAI, Convert.ToByte(port), nDefaultDataLength, (int)edge);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.PFITriAI, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -757,8 +756,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 port <<= 4;
                 port |= line;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, 0x0A, Convert.ToByte(port), nDefaultDataLength, (int)edge);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, 0x0A, Convert.ToByte(port));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DIO, (byte)DIOFuncCode.PFITriAO, Convert.ToByte(port), nDefaultDataLength, (int)edge);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DIO, (byte)DIOFuncCode.PFITriAO, Convert.ToByte(port));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -776,8 +775,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x01, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x01, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Mode, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.Mode, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -792,8 +791,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x02, Convert.ToByte(channel), nDefaultDataLength, volt);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x02, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Volt, Convert.ToByte(channel), nDefaultDataLength, volt);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.Volt, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -808,8 +807,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x06, Convert.ToByte(channel), nDefaultDataLength, (int)range);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x06, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Attenuation, Convert.ToByte(channel), nDefaultDataLength, (int)range);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.Attenuation, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -824,8 +823,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x03, Convert.ToByte(channel), nDefaultDataLength, (int)rate);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x03, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.UpdateRate, Convert.ToByte(channel), nDefaultDataLength, (int)rate);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.UpdateRate, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -840,8 +839,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x05, Convert.ToByte(channel), nDefaultDataLength, (int)chType);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x05, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.ChannelType, Convert.ToByte(channel), nDefaultDataLength, (int)chType);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.ChannelType, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -879,9 +878,9 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                     // The remainder goes in its own exact-size array so its length field matches
                     // the actual byte count. For example, 1000 bytes at 400 per frame sends 400,
                     // 400, then 200.
-                    byte[] newdata2 = new byte[size % bytesPerFrame];
-                    Buffer.BlockCopy(data, size / bytesPerFrame * bytesPerFrame, newdata2, 0, size % bytesPerFrame);
-                    ret += SendFrameData(channel, newdata2);
+                    byte[] remainData = new byte[size % bytesPerFrame];
+                    Buffer.BlockCopy(data, size / bytesPerFrame * bytesPerFrame, remainData, 0, size % bytesPerFrame);
+                    ret += SendFrameData(channel, remainData);
                 }
                 return ret;
             }
@@ -894,8 +893,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, 0x04, Convert.ToByte(channel), nDefaultDataLength, (int)state);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, 0x04, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.DAC, (byte)DACFuncCode.Start, Convert.ToByte(channel), nDefaultDataLength, (int)state);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.DAC, (byte)DACFuncCode.Start, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -913,8 +912,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x03, Convert.ToByte(0), nDefaultDataLength, mode);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x03, Convert.ToByte(0));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.SampleMode, 0, nDefaultDataLength, mode);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.SampleMode, 0);
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -930,8 +929,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             try
             {
                 // The range is cast through ushort, so only its low 16 bits are sent.
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x04, Convert.ToByte(channel), nDefaultDataLength, (ushort)range);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x04, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Range, Convert.ToByte(channel), nDefaultDataLength, (ushort)range);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Range, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -946,8 +945,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x05, Convert.ToByte(channel), nDefaultDataLength, (int)sampleRate);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x05, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.SampleRate, Convert.ToByte(channel), nDefaultDataLength, (int)sampleRate);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.SampleRate, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -962,8 +961,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x06, Convert.ToByte(channel), nDefaultDataLength, point);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x06, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Points, Convert.ToByte(channel), nDefaultDataLength, point);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Points, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -979,8 +978,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             try
             {
                 int en = isEnable ? 1 : 0;
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x07, Convert.ToByte(channel), nDefaultDataLength, en);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x07, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Channels, Convert.ToByte(channel), nDefaultDataLength, en);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Channels, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -995,8 +994,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x0A, Convert.ToByte(channel), nDefaultDataLength, (int)attenuation);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x0A, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.DisableAttenuation, Convert.ToByte(channel), nDefaultDataLength, (int)attenuation);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.DisableAttenuation, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1011,8 +1010,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x0B, Convert.ToByte(channel), nDefaultDataLength, (int)gain);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x0B, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Gain, Convert.ToByte(channel), nDefaultDataLength, (int)gain);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Gain, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1027,8 +1026,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x0C, Convert.ToByte(channel), nDefaultDataLength, (int)value);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x0C, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.HiPass, Convert.ToByte(channel), nDefaultDataLength, (int)value);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.HiPass, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1043,8 +1042,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x0E, Convert.ToByte(channel), nDefaultDataLength, (int)value);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x0E, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Coupe, Convert.ToByte(channel), nDefaultDataLength, (int)value);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Coupe, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1059,8 +1058,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x0F, Convert.ToByte(channel), nDefaultDataLength, (int)value);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x0F, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.ChannelType, Convert.ToByte(channel), nDefaultDataLength, (int)value);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.ChannelType, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1078,8 +1077,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             {
                 // Code 0x08 starts sampling with value 1 and stops it with value 0 (see
                 // ADCStopClearBuffer).
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x08, Convert.ToByte(0), nDefaultDataLength, 1);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x08, Convert.ToByte(0));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Start, 0, nDefaultDataLength, 1);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Start, 0);
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1104,11 +1103,9 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             }
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, 0x08, Convert.ToByte(0), nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, 0x08, Convert.ToByte(0));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.ADC, (byte)ADCFuncCode.Start, 0, nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.ADC, (byte)ADCFuncCode.Start, 0);
 
-                int cmdLen = cmd.Length;
-                byte[] cmdBuf = new byte[nFrameLength];
                 // The post-decrement runs the loop for n = 5..0, which allows six attempts in all.
                 int n = 5;
 
@@ -1160,8 +1157,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, 0x01, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, 0x01, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Mode, Convert.ToByte(channel), nDefaultDataLength, (int)mode);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, (byte)CTFuncCode.Mode, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1176,8 +1173,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, 0x02, Convert.ToByte(channel), nDefaultDataLength, (int)edge);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, 0x02, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Edge, Convert.ToByte(channel), nDefaultDataLength, (int)edge);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, (byte)CTFuncCode.Edge, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1192,8 +1189,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, 0x03, Convert.ToByte(channel), nDefaultDataLength, (int)state);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, 0x03, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Start, Convert.ToByte(channel), nDefaultDataLength, (int)state);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, (byte)CTFuncCode.Start, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1208,8 +1205,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, 0x04, Convert.ToByte(channel), nDefaultDataLength, 0);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, 0x04, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.Catch, Convert.ToByte(channel), nDefaultDataLength, 0);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, (byte)CTFuncCode.Catch, Convert.ToByte(channel));
                 int val = 0;
 
                 int ret = ReceiveInt(cmd, e, out val);
@@ -1227,8 +1224,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         {
             try
             {
-                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, 0x05, Convert.ToByte(channel), nDefaultDataLength, period);
-                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, 0x05, Convert.ToByte(channel));
+                byte[] cmd = CreateCMD(CmdType.Instructions, FuncType.Couter, (byte)CTFuncCode.PeriodCount, Convert.ToByte(channel), nDefaultDataLength, period);
+                ExpectEcho e = new ExpectEcho(CmdType.Input, FuncType.Couter, (byte)CTFuncCode.PeriodCount, Convert.ToByte(channel));
 
                 int ret = ExecuteCmd(cmd, e);
 
@@ -1241,7 +1238,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
         }
         #endregion
 
-        #region novel
+        #region Sample Data
 
         /// <summary>
         /// 从数据端点接收数据包流
@@ -1389,7 +1386,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                     {
                         // Only frames with a valid checksum and command type 0x01 contribute data.
                         // Other frames are skipped silently.
-                        if (CheckSum(frameData) && frameData[6] == 0x01)
+                        if (CheckSum(frameData) && frameData[6] == (byte)CmdType.Data)
                         {
                             int dataLen = frameData[LengthFieldIndex] + (frameData[11] << 8);
 
