@@ -83,17 +83,17 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
             // ports, 0x0101 gives p0.0 and p1.0. Bits past DIOPortNumber * 8 are ignored.
             if (p.DIOPFI != 0)
             {
-                uint serverMsg = p.DIOPFI;
+                uint pfiBits = p.DIOPFI;
                 for (int i = 0; i < DIOPortNumber; i++)
                 {
                     for (int j = 0; j < 8; j++)
                     {
-                        if ((serverMsg & 0x00000001) == 0x00000001)
+                        if ((pfiBits & 0x00000001) == 0x00000001)
                         {
                             DIOPortLine line = new DIOPortLine(i, j);
                             PFIList.Add(line);
                         }
-                        serverMsg >>= 1;
+                        pfiBits >>= 1;
                     }
                 }
             }
@@ -114,18 +114,18 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
             this.ADCResolution = (DAQResolution)p.ADCResolution;
             this.ADCSampleRate = p.ADCSampleRate * 1000;
 
-            UInt16 serverMsg16 = p.ADCRange;
+            UInt16 rangeBits = p.ADCRange;
             // Only the low seven bits are read; bit i adds the range whose enum value is i, so
             // 0x0005 adds values 0 and 2.
             for (int i = 0; i < 7; i++)
             {
-                if ((serverMsg16 & 0x0001) == 0x0001)
+                if ((rangeBits & 0x0001) == 0x0001)
                 {
-                    this.ADCRanges.Add((VoltRange)((UInt16)i));
+                    this.ADCRanges.Add((VoltRange)i);
                 }
-                serverMsg16 >>= 1;
+                rangeBits >>= 1;
             }
-            if ((p.ADCCFG & 0x01) > 0)
+            if ((p.ADCCFG & (ushort)ADCCFG.CurrentSignal) > 0)
             {
                 this.ADCSupportCurrent = true;
             }
@@ -134,7 +134,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
                 this.ADCSupportCurrent = false;
             }
 
-            if ((p.ADCCFG & 0x02) > 0)
+            if ((p.ADCCFG & (ushort)ADCCFG.VoltateSignal) > 0)
             {
                 this.ADCSupportVoltage = true;
             }
@@ -143,7 +143,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
                 this.ADCSupportVoltage = false;
             }
 
-            if ((p.ADCCFG & 0x04) > 0)
+            if ((p.ADCCFG & (ushort)ADCCFG.MultiChannelSample) > 0)
             {
                 this.ADCSupportMultiChannel = true;
             }
@@ -152,7 +152,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
                 this.ADCSupportMultiChannel = false;
             }
 
-            if ((p.ADCCFG & 0x08) > 0)
+            if ((p.ADCCFG & (ushort)ADCCFG.SyncSample) > 0)
             {
                 this.ADCSupportSyncSample = true;
             }
@@ -169,21 +169,21 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
 
             // Modes are appended in bit order, so CTRModes keeps Edge, Cycle, positive and
             // negative pulse width order.
-            if ((0x01 & p.CTMode) > 0)
+            if (((ushort)CounterMode.Edge & p.CTMode) > 0)
             {
                 this.CTRModes.Add(CTMode.Edge);
             }
 
-            if ((0x02 & p.CTMode) > 0)
+            if (((ushort)CounterMode.Cycle & p.CTMode) > 0)
             {
                 this.CTRModes.Add(CTMode.Cycle);
             }
 
-            if ((0x04 & p.CTMode) > 0)
+            if (((ushort)CounterMode.PositivePulseWidth & p.CTMode) > 0)
             {
                 this.CTRModes.Add(CTMode.PositivePulseWidth);
             }
-            if ((0x08 & p.CTMode) > 0)
+            if (((ushort)CounterMode.NegativePulseWidth & p.CTMode) > 0)
             {
                 this.CTRModes.Add(CTMode.NegativePulseWidth);
             }
@@ -203,11 +203,11 @@ namespace BELRENIA.DorteTro.Driver.Protocol.Model
         }
 
         /// <summary>
-        /// Returns the half-span in volts; value 0 gives 0.1, and any range not listed gives 10.
+        /// Returns the half-span in volts; any range not listed gives 10.
         /// </summary>
         public static double VoltRangeToDouble(VoltRange range)
         {
-            if ((ushort)range == (ushort)0x00)
+            if (range == VoltRange.Plus_Minus_100mV)
             {
                 return 0.1;
             }
