@@ -114,16 +114,15 @@ namespace BELRENIA.DorteTro.Driver.Device
             // Reported maximum sample rate. Sampling calls here ignore the rate and return no
             // data.
             config.ADCSampleRate = 800000;              
-            // ADCRanges lists enum values by number, in the order the list is read. Reordering the
-            // adds changes which range is first.
-            config.ADCRanges.Add((VoltRange)6);            //10V
-            config.ADCRanges.Add((VoltRange)5); //5V
-            config.ADCRanges.Add((VoltRange)7);  //3.33V
-            config.ADCRanges.Add((VoltRange)4); //2.5V            
-            config.ADCRanges.Add((VoltRange)3);  //2V
-            config.ADCRanges.Add((VoltRange)2);        //1.25V
-            config.ADCRanges.Add((VoltRange)1);     //1V
-            config.ADCRanges.Add((VoltRange)0);   //0.625V
+            // ADCRanges keeps the order of the adds. Reordering them changes which range is first.
+            config.ADCRanges.Add(VoltRange.Plus_Minus_10V);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_5V);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_2_5V);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_2V);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_1V);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_500mV);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_200mV);
+            config.ADCRanges.Add(VoltRange.Plus_Minus_100mV);
             //DeviceInfo
             DAQDeviceInfo info = new DAQDeviceInfo("Brilano,FT8202A," + sn + ",V1.0");
 
@@ -167,7 +166,7 @@ namespace BELRENIA.DorteTro.Driver.Device
 
         #endregion
 
-        #region Dispose Funcitons
+        #region Initialize Functions
 
         /// <summary>
         /// Device Ready
@@ -667,7 +666,7 @@ namespace BELRENIA.DorteTro.Driver.Device
 
         #endregion
 
-        #region Reset Functions
+        #region AI Chip Functions
 
         /// <summary>
         /// Get No Of Channels
