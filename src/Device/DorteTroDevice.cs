@@ -161,7 +161,7 @@ namespace BELRENIA.DorteTro.Driver.Device
             }
             try
             {
-                ((CyUSBEndPoint)this.UsbDev.BulkInEndPt).TimeOut = timeoutMs;
+                this.UsbDev.BulkInEndPt.TimeOut = timeoutMs;
             }
             catch (Exception ex)
             {
@@ -657,8 +657,8 @@ namespace BELRENIA.DorteTro.Driver.Device
 
                     // Converts Hz to a 50 MHz clock count per period: 1000 Hz gives 50000. Integer
                     // division truncates, and a frequency of 0 throws DivideByZeroException.
-                    int ferq = 50000000 / frequency;
-                    result = _driver.SetPFIFrequency(port, line, ferq);
+                    int periodBeat = 50000000 / frequency;
+                    result = _driver.SetPFIFrequency(port, line, periodBeat);
                     if (result != 0)
                     {
                         throw new Exception(string.Format("[Error]Set FPI Frequency: {0}", result));
@@ -907,8 +907,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                     int result = 0;
 
                     // The period in 50 MHz ticks; for example, 1000 Hz gives 50000.
-                    int f = 50000000 / frequency;
-                    result = _driver.SetPFIFrequency(port, line, f);
+                    int periodBeat = 50000000 / frequency;
+                    result = _driver.SetPFIFrequency(port, line, periodBeat);
                     if (result != 0)
                     {
                         throw new Exception(string.Format("[Error]Set FPI Frequency: {0}", result));
@@ -916,7 +916,7 @@ namespace BELRENIA.DorteTro.Driver.Device
 
                     // The high time is given in ticks as a share of the period: 50000 * 0.5 =
                     // 25000.
-                    int duty = (int)(f * dutyRate);
+                    int duty = (int)(periodBeat * dutyRate);
                     result = _driver.SetPFIDutyRate(port, line, duty);
                     if (result != 0)
                     {
@@ -1219,11 +1219,11 @@ namespace BELRENIA.DorteTro.Driver.Device
                     string inspectIn = null;
                     // On return, bytes holds the count actually received. It is used to derive the
                     // packet count and, on failure, is reported next to the required count.
-                    bool result3 = _driver.ReceiveSampleData(ref readBuff, ref bytes, ref inspectIn);
+                    bool isReceived = _driver.ReceiveSampleData(ref readBuff, ref bytes, ref inspectIn);
                     // Acquisition is stopped and the buffer cleared whether or not the read
                     // succeeded, so the next sample starts empty.
                     _driver.ADCStopClearBuffer();
-                    if (result3)
+                    if (isReceived)
                     {
                         int packets;
                         if (Config.ADCSupportSyncSample)
@@ -1321,47 +1321,47 @@ namespace BELRENIA.DorteTro.Driver.Device
                     }
 
                     int channelCount = channels.Count;
-                    int ret = samplePoints * channelCount;
-                    int required = 2 * ret;
+                    int totalPoints = samplePoints * channelCount;
+                    int required = 2 * totalPoints;
                     if (Config.ADCSupportSyncSample)
                     {
-                        ret = samplePoints * channelCount;
+                        totalPoints = samplePoints * channelCount;
                         // In sync mode the total point count is rounded up to a multiple of 120.
                         // For example, 3 channels x 100 points = 300 becomes 360, which needs 1440
                         // bytes at 4 bytes per point.
-                        if (ret % 120 != 0)
+                        if (totalPoints % 120 != 0)
                         {
-                            ret = ((ret / 120) + 1) * 120;
+                            totalPoints = ((totalPoints / 120) + 1) * 120;
                         }
-                        required = 2 * 2 * ret;
+                        required = 2 * 2 * totalPoints;
                     }
 
                     // required is overwritten by the read with the received count, so the
                     // requested size is kept for the timeout message.
-                    int required2 = required;
+                    int requestedBytes = required;
                     byte[] readBuff = new byte[required];
                     string inspectIn = null;
-                    bool result3 = _driver.ReceiveSampleData(ref readBuff, ref required, ref inspectIn);
+                    bool isReceived = _driver.ReceiveSampleData(ref readBuff, ref required, ref inspectIn);
                     _driver.ADCStopClearBuffer();
 
-                    if (result3)
+                    if (isReceived)
                     {
                         List<ChannelDatas> data = new List<ChannelDatas>();
                         if (Config.ADCSupportSyncSample)
                         {
-                            data = ADCConvertSyncVolts(readBuff, ret, samplePoints, DAQConfig.VoltRangeToDouble(range));
+                            data = ADCConvertSyncVolts(readBuff, totalPoints, samplePoints, DAQConfig.VoltRangeToDouble(range));
                         }
                         else
                         {
                             // The async path passes the total (points x channels), which
                             // ADCConvertAsyncVolts then deals out across the channels.
-                            data = ADCConvertAsyncVolts(channels, readBuff, ret, DAQConfig.VoltRangeToDouble(range));
+                            data = ADCConvertAsyncVolts(channels, readBuff, totalPoints, DAQConfig.VoltRangeToDouble(range));
                         }
 
                         return data;
                     }
 
-                    throw new Exception(string.Format("DAQ sample timeout[{0}], Require bytes: {1}, Received bytes: {2}", inspectIn, required2, required));
+                    throw new Exception(string.Format("DAQ sample timeout[{0}], Require bytes: {1}, Received bytes: {2}", inspectIn, requestedBytes, required));
                 }
                 catch (Exception ex)
                 {
@@ -1798,20 +1798,20 @@ namespace BELRENIA.DorteTro.Driver.Device
 
                     // Finds the min and max of the table; an empty wave array throws an
                     // IndexOutOfRangeException here.
-                    double i = wave[0];
-                    double a = wave[0];
+                    double min = wave[0];
+                    double max = wave[0];
                     for (int j = 0; j < wave.Length; j++)
                     {
-                        if (wave[j] > a)
+                        if (wave[j] > max)
                         {
-                            a = wave[j];
+                            max = wave[j];
                         }
-                        if (wave[j] < i)
+                        if (wave[j] < min)
                         {
-                            i = wave[j];
+                            min = wave[j];
                         }
                     }
-                    if (i < -this.Config.DACMaxVolt || a > this.Config.DACMaxVolt)
+                    if (min < -this.Config.DACMaxVolt || max > this.Config.DACMaxVolt)
                     {
                         throw new Exception(string.Format("Max value or min value out of range [{0}, {1}].", -this.Config.DACMaxVolt, this.Config.DACMaxVolt));
                     }
@@ -2321,8 +2321,8 @@ namespace BELRENIA.DorteTro.Driver.Device
             chSamples.Sort((ch1, ch2) => { return ch1.Channel.CompareTo(ch2.Channel); });
             foreach (ChannelDatas chData in chSamples)
             {
-                int chPer = this.GetAIChannelChip(chData.Channel);
-                int chNum = this.GetAIChipChannelNumber(chs, chPer);
+                int chip = this.GetAIChannelChip(chData.Channel);
+                int chNum = this.GetAIChipChannelNumber(chs, chip);
                 List<double> datas = chData.Datas;
 
                 double sumVolt = 0, sumVoltSquare = 0, avg = 0, rms = 0, acrms = 0;
@@ -2503,8 +2503,8 @@ namespace BELRENIA.DorteTro.Driver.Device
             chSamples.Sort((ch1, ch2) => { return ch1.Channel.CompareTo(ch2.Channel); });
             foreach (ChannelDatas chData in chSamples)
             {
-                int chPer = this.GetAIChannelChip(chData.Channel);
-                int chNum = this.GetAIChipChannelNumber(chs, chPer);
+                int chip = this.GetAIChannelChip(chData.Channel);
+                int chNum = this.GetAIChipChannelNumber(chs, chip);
                 List<double> datas = chData.Datas;
 
                 double sumVolt = 0, sumVoltSquare = 0, avg = 0, rms = 0, acrms = 0;
@@ -2789,7 +2789,7 @@ namespace BELRENIA.DorteTro.Driver.Device
             // A 2 s settle after stopping the output, so the quiet capture does not hold the tail
             // of the previous signal.
             System.Threading.Thread.Sleep(2000);
-            List<DCVoltResult> resDCV1 = AnalyseDC(AIChannels, VoltRange.Plus_Minus_10V, sampleRate, samplePoints);
+            List<DCVoltResult> noiseResults = AnalyseDC(AIChannels, VoltRange.Plus_Minus_10V, sampleRate, samplePoints);
 
             int sampleRateDAC = 100000;
             // Signals of 1 kHz and above use the 1 MHz DAC rate; lower ones use 100 kHz, which
@@ -2797,14 +2797,14 @@ namespace BELRENIA.DorteTro.Driver.Device
             if (AOFrequency >= 1000) { sampleRateDAC = 1000000; }
             DACGenerateSine(AOChannel, AOFrequency, volt, sampleRateDAC, 0);
             System.Threading.Thread.Sleep(2000);
-            List<DCVoltResult> resDCV2 = AnalyseDC(AIChannels, VoltRange.Plus_Minus_10V, sampleRate, samplePoints);
+            List<DCVoltResult> signalResults = AnalyseDC(AIChannels, VoltRange.Plus_Minus_10V, sampleRate, samplePoints);
 
-            for (int i = 0; i < resDCV2.Count; i++)
+            for (int i = 0; i < signalResults.Count; i++)
             {
-                int ch = resDCV2[i].Channel;
+                int ch = signalResults[i].Channel;
                 // Index i pairs the two captures; this relies on both returning the same channels
                 // in the same sorted order.
-                res.Add(new SNRResult(ch, resDCV1[i].ACrms, resDCV2[i].ACrms));
+                res.Add(new SNRResult(ch, noiseResults[i].ACrms, signalResults[i].ACrms));
             }
 
             DACStopOutput(AOChannel);
@@ -2995,23 +2995,23 @@ namespace BELRENIA.DorteTro.Driver.Device
                 rptr += PacketLen;
                 if (packet != null && packet.Length == PacketLen)
                 {
-                    if (this._driver.CheckSum(packet) && packet[6] == 0x01)
+                    if (this._driver.CheckSum(packet) && packet[6] == (byte)CmdType.Data)
                     {
                         // For example, bytes 10 and 11 of 0xF0, 0x00 give a 240-byte payload.
-                        int a = packet[10] + (packet[11] << 8);
-                        byte[] b = DataConvert.SubBytes(packet, 12, a);
-                        if (b != null && b.Length >= a)
+                        int dataLen = packet[10] + (packet[11] << 8);
+                        byte[] payload = DataConvert.SubBytes(packet, 12, dataLen);
+                        if (payload != null && payload.Length >= dataLen)
                         {
-                            Array.Copy(b, 0, datas, datas_len, a);
-                            datas_len += a;
+                            Array.Copy(payload, 0, datas, datas_len, dataLen);
+                            datas_len += dataLen;
                         }
                     }
                     else
                     {
-                        int e = DataConvert.Bytes2Int(packet, 10, 4);
+                        int errorInfo = DataConvert.Bytes2Int(packet, 10, 4);
                         LogUtils.Error(string.Format("[Receive Data Error]:cmd type[{0}], ", packet[6])
                                         + string.Format("function type[{0}], function code[{1}], ", packet[7], packet[8])
-                                        + string.Format("data[{0}]", e), null);
+                                        + string.Format("data[{0}]", errorInfo), null);
                     }
                 }
             }
@@ -3142,21 +3142,21 @@ namespace BELRENIA.DorteTro.Driver.Device
         /// <returns></returns>
         public int GetAIChipNumber(List<int> channels)
         {
-            Dictionary<int, int> percentOfChips = new Dictionary<int, int>();
+            Dictionary<int, int> chipOfChannels = new Dictionary<int, int>();
             foreach (int channel in channels)
             {
                 int chip = this.GetAIChannelChip(channel);
-                if (percentOfChips.ContainsKey(chip))
+                if (chipOfChannels.ContainsKey(chip))
                 {
-                    percentOfChips[chip]++;
+                    chipOfChannels[chip]++;
                 }
                 else
                 {
-                    percentOfChips.Add(chip, 1);
+                    chipOfChannels.Add(chip, 1);
                 }
             }
 
-            return percentOfChips.Count;
+            return chipOfChannels.Count;
         }
 
 
@@ -3172,14 +3172,14 @@ namespace BELRENIA.DorteTro.Driver.Device
             Dictionary<int, int> chipOfChannels = new Dictionary<int, int>();
             foreach (int channel in channels)
             {
-                int percent = this.GetAIChannelChip(channel);
-                if (chipOfChannels.ContainsKey(percent))
+                int channelChip = this.GetAIChannelChip(channel);
+                if (chipOfChannels.ContainsKey(channelChip))
                 {
-                    chipOfChannels[percent]++;
+                    chipOfChannels[channelChip]++;
                 }
                 else
                 {
-                    chipOfChannels.Add(percent, 1);
+                    chipOfChannels.Add(channelChip, 1);
                 }
             }
 
@@ -3217,11 +3217,11 @@ namespace BELRENIA.DorteTro.Driver.Device
             // Rounded divider; it is compared below with the unrounded quotient to detect a rate
             // that does not divide the base.
             int intervalTemp = Convert.ToInt32(Config.ADCFrequency / sampleRate);
-            double intervalTemp2 = Config.ADCFrequency / sampleRate;
-            if (intervalTemp != intervalTemp2)
+            double exactInterval = Config.ADCFrequency / sampleRate;
+            if (intervalTemp != exactInterval)
             {
                 // The message names OSCFrequency, but the check itself uses ADCFrequency.
-                throw new Exception(string.Format("Basic Frequency ÷ SampleRate = {0}\r\nSampleRate({1}) has to be divisible by Basic Frequency({2})", intervalTemp2, sampleRate, Config.OSCFrequency));
+                throw new Exception(string.Format("Basic Frequency ÷ SampleRate = {0}\r\nSampleRate({1}) has to be divisible by Basic Frequency({2})", exactInterval, sampleRate, Config.OSCFrequency));
             }
 
             // Later callers read AISampleRate after sampling to get the rate this divider really
