@@ -736,8 +736,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                     // The frequency is converted to a period in microseconds by integer division.
                     // For example, 1000 Hz gives 1000. A frequency above 1 MHz gives 0, and 0 Hz
                     // throws divide-by-zero.
-                    int wd = 1000000 / frequency;
-                    retCode = _driver.SetPFIFrequency(port, line, wd);
+                    int period = 1000000 / frequency;
+                    retCode = _driver.SetPFIFrequency(port, line, period);
                     if (retCode != 0)
                     {
                         throw new Exception(string.Format("[Error]Set FPI Frequency: {0}", retCode));
@@ -959,8 +959,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                 try
                 {
                     int retCode = 0;
-                    int wd = 1000000 / frequency;
-                    retCode = _driver.SetPFIFrequency(port, line, wd);
+                    int period = 1000000 / frequency;
+                    retCode = _driver.SetPFIFrequency(port, line, period);
 
                     if (retCode != 0)
                     {
@@ -968,7 +968,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                     }
                     // The duty value is in the same microsecond units as the period. For example,
                     // a period of 1000 at 0.25 duty gives 250.
-                    int duty = (int)(wd * dutyRate);
+                    int duty = (int)(period * dutyRate);
                     retCode = _driver.SetPFIDutyRate(port, line, duty);
                     if (retCode != 0)
                     {
@@ -1008,24 +1008,24 @@ namespace BELRENIA.DorteTro.Driver.Device
             // are grouped by the channel byte and not by position.
             for (int i = 0; i < totalPoints; i++)
             {
-                byte temp0 = buffer[index++];
-                byte temp1 = buffer[index++];
-                byte temp2 = buffer[index++];
-                byte temp3 = buffer[index++];
-                int channel = temp0;
-                int temp = temp1 + (temp2 << 8) + (temp3 << 16);
+                byte channelByte = buffer[index++];
+                byte lowByte = buffer[index++];
+                byte midByte = buffer[index++];
+                byte highByte = buffer[index++];
+                int channel = channelByte;
+                int temp = lowByte + (midByte << 8) + (highByte << 16);
                 // The 24-bit sample is two's complement. When bit 23 is set, the upper byte is
                 // filled with ones so the int carries the negative value. For example, 0xFFFFFF
                 // becomes -1.
                 if ((temp & 0x800000) == 0x800000)
                 {
-                    temp = (int)(temp | 0xFF000000); ;
+                    temp = (int)(temp | 0xFF000000);
                 }
                 // Each raw count is scaled to the ±Amplitude full scale: 0x7FFFFF maps to +2.5 V.
                 // It is then scaled by the attenuation, gain and ConstGain factors last set by
                 // SetAttenuation/SetGain. For example, a count of 0x400000 (about half scale) with
                 // 1/10 attenuation and 0 dB gives about 1.25 * 10 * 1 * 5 = 62.5 V.
-                double volt = temp * (1.0 / (double)0x7FFFFF) * Amplitude;
+                double volt = temp * (1.0 / 0x7FFFFF) * Amplitude;
                 volt = volt * Attenuation * this.Gain * ConstGain;
                 if (tempD.ContainsKey(channel))
                 {
@@ -1187,18 +1187,18 @@ namespace BELRENIA.DorteTro.Driver.Device
 
                     //Receive Data
                     int rcvCount = totalPoints;
-                    int rcvLen = ((int)rcvCount) * 4;
+                    int rcvLen = rcvCount * 4;
                     int rcvRequire = rcvLen;
                     byte[] buffer = new byte[rcvLen];
                     //丢失的包
                     string loss = null;
                     // The capture is stopped and its buffer cleared whether or not the receive
                     // succeeded, so the next capture starts empty.
-                    bool re = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
+                    bool isReceived = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
                     // The capture is stopped before conversion, so no further data accumulates in
                     // the device.
                     _driver.ADCStopClearBuffer();
-                    if (re)
+                    if (isReceived)
                     {
                         List<ChannelDatas> datas = ADCConvertSyncVolts(buffer, totalPoints, samplePoints);
                         List<double> d = new List<double>();
@@ -1337,14 +1337,14 @@ namespace BELRENIA.DorteTro.Driver.Device
 
                     //Receive Data
                     int rcvCount = totalPoints * channels.Count;
-                    int rcvLen = ((int)rcvCount) * 4;
+                    int rcvLen = rcvCount * 4;
                     int rcvRequire = rcvLen;
                     byte[] buffer = new byte[rcvLen];
                     //丢失的包
                     string loss = null;
-                    bool re = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
+                    bool isReceived = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
                     _driver.ADCStopClearBuffer();
-                    if (re)
+                    if (isReceived)
                     {
                         return ADCConvertSyncVolts(buffer, rcvCount, samplePoints);
                     }
@@ -2274,15 +2274,15 @@ namespace BELRENIA.DorteTro.Driver.Device
                 // running without end.
                 while (chCount > 0)
                 {
-                    List<ChannelDatas> span4_datas =
+                    List<ChannelDatas> chDatas =
                         ADCSampleChannels(adChannels, sampleRateType, samplePoints, attenuation, gain, hiPass, coupe, channelType);
 
                     int sampleRate = GetSampleRate(sampleRateType);
-                    for (int i = 0; i < span4_datas.Count; i++)
+                    for (int i = 0; i < chDatas.Count; i++)
                     {
 
-                        int channel = span4_datas[i].Channel;
-                        double tempAC = NumerationUtils.ACRMS(span4_datas[i].Datas.ToArray());
+                        int channel = chDatas[i].Channel;
+                        double tempAC = NumerationUtils.ACRMS(chDatas[i].Datas.ToArray());
                         // An AC RMS at or below 0.01 marks a quiet (noise) capture, and anything
                         // above it is a signal capture.
                         if (tempAC <= 0.01)
@@ -2294,13 +2294,13 @@ namespace BELRENIA.DorteTro.Driver.Device
                             if (ChStatus[channel] == 0 || ChStatus[channel] == 1)
                             {
                                 nWaveList[channel].Clear();
-                                nWaveList[channel].Add(span4_datas[i]);
+                                nWaveList[channel].Add(chDatas[i]);
                                 waveNCount[channel] = 1;
                                 ChStatus[channel] = 2;
                             }
                             else if (ChStatus[channel] == 2 && waveNCount[channel] < 3)
                             {
-                                nWaveList[channel].Add(span4_datas[i]);
+                                nWaveList[channel].Add(chDatas[i]);
                                 waveNCount[channel]++;
                                 if (!flagDic[channel])
                                 {
@@ -2311,9 +2311,9 @@ namespace BELRENIA.DorteTro.Driver.Device
                                     {
                                         flagDic[channel] = true;
                                         chCount--;
-                                        double[] C_D = cWaveList[channel][2].Datas.ToArray();
-                                        double[] N_D = nWaveList[channel][2].Datas.ToArray();
-                                        SNRResult newSNR = ThdUtils.AnalyzeSNR_TD(C_D, N_D, sampleRate);
+                                        double[] signalData = cWaveList[channel][2].Datas.ToArray();
+                                        double[] noiseData = nWaveList[channel][2].Datas.ToArray();
+                                        SNRResult newSNR = ThdUtils.AnalyzeSNR_TD(signalData, noiseData, sampleRate);
                                         newSNR.Channel = channel;
                                         snrResults.Add(newSNR);
                                     }
@@ -2325,13 +2325,13 @@ namespace BELRENIA.DorteTro.Driver.Device
                             if (ChStatus[channel] == 0 || ChStatus[channel] == 2)
                             {
                                 cWaveList[channel].Clear();
-                                cWaveList[channel].Add(span4_datas[i]);
+                                cWaveList[channel].Add(chDatas[i]);
                                 waveCCount[channel] = 1;
                                 ChStatus[channel] = 1;
                             }
                             else if (ChStatus[channel] == 1 && waveCCount[channel] < 3)
                             {
-                                cWaveList[channel].Add(span4_datas[i]);
+                                cWaveList[channel].Add(chDatas[i]);
                                 waveCCount[channel]++;
                                 if (!flagDic[channel])
                                 {
@@ -2339,9 +2339,9 @@ namespace BELRENIA.DorteTro.Driver.Device
                                     {
                                         flagDic[channel] = true;
                                         chCount--;
-                                        double[] C_D = cWaveList[channel][2].Datas.ToArray();
-                                        double[] N_D = nWaveList[channel][2].Datas.ToArray();
-                                        SNRResult newSNR = ThdUtils.AnalyzeSNR_TD(C_D, N_D, sampleRate);
+                                        double[] signalData = cWaveList[channel][2].Datas.ToArray();
+                                        double[] noiseData = nWaveList[channel][2].Datas.ToArray();
+                                        SNRResult newSNR = ThdUtils.AnalyzeSNR_TD(signalData, noiseData, sampleRate);
                                         newSNR.Channel = channel;
                                         snrResults.Add(newSNR);
                                     }
@@ -2473,8 +2473,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                 // before it run outside the lock.
                 lock (objLock)
                 {
-                    bool re = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
-                    if (re)
+                    bool isReceived = _driver.ReceiveSampleData(ref buffer, ref rcvLen, ref loss);
+                    if (isReceived)
                     {
                         // The result is scaled with the attenuation and gain from the most recent
                         // ADC configuration call.
