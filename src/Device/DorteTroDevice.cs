@@ -963,7 +963,7 @@ namespace BELRENIA.DorteTro.Driver.Device
 
             // convert buffer to voltes
             int index = 0;
-            int ch = 0, ch0 = 0, ch1 = 0, ch2 = 0, ch3 = 0;
+            int ch = 0, channelByte = 0, lowByte = 0, midByte = 0, highByte = 0;
             int i16Raw = 0, i32Raw = 0, i24Raw = 0;
             double voltRes = 0;
             // Each point is a 4-byte record: byte 0 is the channel number and bytes 1 to 3 hold
@@ -972,16 +972,16 @@ namespace BELRENIA.DorteTro.Driver.Device
             for (int i = 0; i < totalPoints; i++)
             {
                 // Channel information
-                ch0 = buffer[index++];
-                ch1 = buffer[index++];
-                ch2 = buffer[index++];
-                ch3 = buffer[index++];
-                ch = ch0;
+                channelByte = buffer[index++];
+                lowByte = buffer[index++];
+                midByte = buffer[index++];
+                highByte = buffer[index++];
+                ch = channelByte;
 
                 // parse data
                 if (Config.ADCResolution == DAQResolution.RES8)
                 {
-                    i16Raw = ch1;
+                    i16Raw = lowByte;
                     // Sign-extends the 8-bit two's-complement sample into an int; 0x80 becomes
                     // -128.
                     if ((i16Raw & 0x80) == 0x80)
@@ -992,7 +992,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                 }
                 else if (Config.ADCResolution == DAQResolution.RES16)
                 {
-                    i32Raw = ch1 + (ch2 << 8);
+                    i32Raw = lowByte + (midByte << 8);
                     // Sign-extends a 16-bit sample; bytes 0x00, 0x80 give -32768, which scales to
                     // just past -amplitude (-32768 / 32767).
                     if ((i32Raw & 0x00008000) == 0x00008000)
@@ -1003,7 +1003,7 @@ namespace BELRENIA.DorteTro.Driver.Device
                 }
                 else if (Config.ADCResolution == DAQResolution.RES24)
                 {
-                    i24Raw = ch1 + (ch2 << 8) + (ch3 << 16);
+                    i24Raw = lowByte + (midByte << 8) + (highByte << 16);
                     // Sign-extends a 24-bit sample; full scale is 8388607, so 0x7FFFFF maps to
                     // +amplitude.
                     if ((i24Raw & 0x800000) == 0x800000)
