@@ -8,18 +8,18 @@ namespace BELRENIA.DorteTro.Driver.Utils
 {
     internal class ThdUtils
     {
-        private static double HanWims(double v, int i, int n)
+        private static double CosineWindow(double v, int i, int n)
         {
             return v - (1 - v) * Math.Cos(2 * Math.PI * i / n);
         }
 
         private static double Hanning(int i, int n)
         {
-            return HanWims(0.5, i, n);
+            return CosineWindow(0.5, i, n);
         }
         private static double Hamming(int i, int n)
         {
-            return HanWims(0.54, i, n);
+            return CosineWindow(0.54, i, n);
         }
 
         /// <summary>
@@ -170,31 +170,31 @@ namespace BELRENIA.DorteTro.Driver.Utils
             {
                 throw new Exception("[Error]THD: data length don't enough 1 period");
             }
-            int spnum = (int)(waveLen / sampleT);
-            int sancount = 0;
+            int periodCount = (int)(waveLen / sampleT);
+            int sampleCount = 0;
 
             // Looks for the largest whole number of periods ending on an exact sample, so the FFT
             // sees no cut cycle; otherwise falls back to all full periods, rounded down.
-            for (int i = spnum; i > 0; i--)
+            for (int i = periodCount; i > 0; i--)
             {
                 double k = i * sampleT;
                 if (k == (int)k)
                 {
-                    sancount = (int)k;
+                    sampleCount = (int)k;
                     break;
                 }
                 else
                 {
                     if (i == 1)
                     {
-                        sancount = (int)(spnum * sampleT);
+                        sampleCount = (int)(periodCount * sampleT);
                     }
                 }
             }
 
 
-            double[] tempWave = new double[sancount];
-            Array.Copy(waves, tempWave, sancount);
+            double[] tempWave = new double[sampleCount];
+            Array.Copy(waves, tempWave, sampleCount);
             Complex[] waveComplex = NumerationUtils.Double2Complex(tempWave);
             Fourier.Forward(waveComplex, FourierOptions.Matlab);
             double[] wavePower = NumerationUtils.Cmp2Power(waveComplex);//获得功率谱
@@ -202,7 +202,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             double[] wavePowerHalf = new double[(wavePower.Length + 1) / 2];//只保留单边频谱
             Array.Copy(wavePower, wavePowerHalf, wavePowerHalf.Length);
 
-            double freqStep = sampleRate * 1.0 / sancount;//频率分辨率
+            double freqStep = sampleRate * 1.0 / sampleCount;//频率分辨率
             int bandCount = 0;
             for (int i = 0; i < wavePowerHalf.Length; i++)
             {

@@ -42,13 +42,13 @@ namespace BELRENIA.DorteTro.Driver.Utils
 
             // The first dutyRatio part of the period is high (+amp), the rest low, after clamping
             // the ratio to 0..1.
-            int low = (int)(len * dutyRatio);//正脉冲宽度
+            int highLen = (int)(len * dutyRatio);//正脉冲宽度
 
-            for (int i = 0; i < low; i++)
+            for (int i = 0; i < highLen; i++)
             {
                 wave[i] = amp + offset;
             }
-            for (int i = low; i < len; i++)
+            for (int i = highLen; i < len; i++)
             {
                 wave[i] = -amp + offset;
             }
@@ -93,7 +93,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             {
                 // Full scale maps volt to 32767; values beyond ±volt make Convert throw an
                 // OverflowException.
-                adata[i] = Convert.ToInt16((double)32767 * wave[i] / volt);
+                adata[i] = Convert.ToInt16(32767 * wave[i] / volt);
             }
             data = new byte[len * 2];
             Buffer.BlockCopy(adata, 0, data, 0, len * 2);
@@ -124,7 +124,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             for (int i = 0; i < len; i++)
             {
                 // 0..volt maps to 0..65535; a negative input makes Convert throw.
-                adata[i] = Convert.ToUInt16((double)65535 * wave[i] / volt);
+                adata[i] = Convert.ToUInt16(65535 * wave[i] / volt);
             }
             data = new byte[len * 2];
             Buffer.BlockCopy(adata, 0, data, 0, len * 2);
@@ -140,7 +140,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             data = new double[readLen / 2];
             for (int i = 0; i < readLen / 2; i++)
             {
-                data[i] = (double)(temp[i] * volt / 65535);
+                data[i] = temp[i] * volt / 65535;
             }
         }
         public static void Int16ToDouble(byte[] buffer, ref double[] data, double volt)
@@ -152,7 +152,7 @@ namespace BELRENIA.DorteTro.Driver.Utils
             data = new double[readLen / 2];
             for (int i = 0; i < readLen / 2; i++)
             {
-                data[i] = (double)(temp[i] * volt / 32767);
+                data[i] = temp[i] * volt / 32767;
             }
         }
 
@@ -174,8 +174,8 @@ namespace BELRENIA.DorteTro.Driver.Utils
                     // -amplitude.
                     temp = (int)(temp | 0XFFFFFF00);
                 }
-                double a = temp / 127d * amplitude;
-                datas.Add(a);
+                double volt = temp / 127d * amplitude;
+                datas.Add(volt);
             }
             return datas;
         }
