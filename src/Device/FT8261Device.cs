@@ -2409,20 +2409,20 @@ namespace BELRENIA.DorteTro.Driver.Device
             // skipped.
             while (tempIndex < buffer.Length)
             {
-                byte[] temp = ValraNia.DataUtils.DataConvert.SubBytes(buffer, tempIndex, PacketLen);
+                byte[] packet = ValraNia.DataUtils.DataConvert.SubBytes(buffer, tempIndex, PacketLen);
                 tempIndex += PacketLen;
-                if (temp != null && temp.Length == PacketLen)
+                if (packet != null && packet.Length == PacketLen)
                 {
                     // Only frames that pass the checksum and are of Data type contribute payload.
                     // Bytes 10..11 give the little-endian payload length, and the payload starts
                     // at offset 12.
-                    if (_driver.CheckSum(temp) && temp[6] == (byte)CmdType.Data)
+                    if (_driver.CheckSum(packet) && packet[6] == (byte)CmdType.Data)
                     {
-                        int validLen = temp[10] + (temp[11] << 8);
-                        byte[] d = ValraNia.DataUtils.DataConvert.SubBytes(temp, 12, validLen);
-                        if (d != null && d.Length >= validLen)
+                        int validLen = packet[10] + (packet[11] << 8);
+                        byte[] payload = ValraNia.DataUtils.DataConvert.SubBytes(packet, 12, validLen);
+                        if (payload != null && payload.Length >= validLen)
                         {
-                            Array.Copy(d, 0, datas, dataIndex, validLen);
+                            Array.Copy(payload, 0, datas, dataIndex, validLen);
                             dataIndex += validLen;
                         }
                     }
@@ -2430,8 +2430,8 @@ namespace BELRENIA.DorteTro.Driver.Device
                     {
                         // For any other frame, the command type, function type and code, and a
                         // 4-byte value are logged, and no data is taken from it.
-                        int val = ValraNia.DataUtils.DataConvert.Bytes2Int(temp, 10, 4);
-                        ValraNia.Log.LogUtils.Error(string.Format("[Receive Data Error]:cmd type[{0}], ", temp[6]) + string.Format("function type[{0}], function code[{1}], ", temp[7], temp[8]) + string.Format("data[{0}]", val), null);
+                        int val = ValraNia.DataUtils.DataConvert.Bytes2Int(packet, 10, 4);
+                        ValraNia.Log.LogUtils.Error(string.Format("[Receive Data Error]:cmd type[{0}], ", packet[6]) + string.Format("function type[{0}], function code[{1}], ", packet[7], packet[8]) + string.Format("data[{0}]", val), null);
                     }
                 }
 
