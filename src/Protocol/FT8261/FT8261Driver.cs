@@ -1297,7 +1297,7 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
             // A separate receive buffer keeps buf's contents intact. XferData may resize or
             // overwrite the buffer it is given.
             byte[] RcvBuffer = new byte[txbytes];  // Buffer for holding received data
-            int ret;// == true 表示成功
+            int xLen;
             while (rRecPackets < packetNum)
             {
                 //大致保证每次都能收到nPacketPerXfer*nRegetCount个包,在接包时，可能会因为连接速度的原因而多接到几包
@@ -1332,8 +1332,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                 txbytes = inEndPoint.MaxPktSize * nPerReqPackets;
                 inEndPoint.XferSize = txbytes;
 
-                ret = txbytes;
-                if (!inEndPoint.XferData(ref RcvBuffer, ref ret))
+                xLen = txbytes;
+                if (!inEndPoint.XferData(ref RcvBuffer, ref xLen))
                 {
                     // On failure, packetNum reports how many packets were counted before the
                     // failed transfer.
@@ -1341,8 +1341,8 @@ namespace BELRENIA.DorteTro.Driver.Protocol.FT8261
                     return false;
                 }
 
-                Array.Copy(RcvBuffer, 0, buf, rBufPos, ret);
-                rBufPos += ret;
+                Array.Copy(RcvBuffer, 0, buf, rBufPos, xLen);
+                rBufPos += xLen;
                 // Counts the requested packets, not the bytes actually received, while rBufPos
                 // advances by the real byte count. A short transfer therefore leaves the packet
                 // count ahead of the data.
